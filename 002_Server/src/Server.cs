@@ -127,9 +127,10 @@ namespace Server
                         Close();
                         toConsole("User kicked, server is full or in a game");
                     }
+                    // Sent under the lock, so that no broadcast to this client writes at the same time.
+                    bf.Serialize(ns, id);
                 }
 
-                bf.Serialize(ns, id);
                 sendToEveryOne(userStatus);
 
                 while (running)
@@ -238,7 +239,14 @@ namespace Server
 
         private void updateId()
         {
-            bf.Serialize(ns, id);
+            try
+            {
+                bf.Serialize(ns, id);
+            }
+            catch (Exception)
+            {
+                // A client that is gone as well is closed by its own thread.
+            }
         }
 
         private void nextRound()
