@@ -7,7 +7,7 @@ using Shared;
 using System.Drawing;
 using System.Collections.Generic;
 using ChtiCanon;
-using CanonInterface;
+using static Canon.CanonInterface;
 
 namespace Canon
 {
@@ -92,6 +92,8 @@ namespace Canon
 
         public const int screenWidth = 640;
         public const int screenHeight = 360;
+        public const int gameWidth = screenWidth;
+        public const int gameHeight = screenHeight;
         
         private static Gfx drawer = null;
         public static Gfx Drawer

@@ -6,6 +6,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading; 
 using System.Windows.Forms; 
 using Shared; 
+using Message = Shared.Message;
 
 namespace ChtiCanon
 {
