@@ -97,6 +97,7 @@ namespace ChtiCanon
 		private NetworkStream ns; // the binary stream for sending and receiving
 		private int _ID; // our ID 
 		private BinaryFormatter bf=new BinaryFormatter(); // the formatter
+		private volatile bool closed; // set by Close: the end of the connection is then no loss
 
 		/// <summary>
 		/// Initializes the ConnectionManager and tries to connect to a server. 
@@ -195,6 +196,7 @@ namespace ChtiCanon
 		/// </summary>
 		public void Close() 
 		{
+			closed=true; 
 			send(new Close()); 
 			ns.Close(); 
 		}
@@ -205,6 +207,8 @@ namespace ChtiCanon
 		/// <param name="ex"></param>
 		private void dead(Exception ex)
 		{
+			if(closed) 
+				return; 
 			MessageBox.Show("Server connection lost\n"+ex.Message,"ChtiCanon",MessageBoxButtons.OK,MessageBoxIcon.Error);
 			Environment.Exit(1);
 		}

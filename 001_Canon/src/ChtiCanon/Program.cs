@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Net;
 using System.Windows.Forms;
 using Shared;
 
@@ -32,11 +33,18 @@ namespace ChtiCanon
             }
         }
 
+        /// <summary>
+        /// With no argument a local game; with a server's IP address (and a port, 1337 when none)
+        /// the lobby of a network game.
+        /// </summary>
         [STAThread]
         static void Main(string[] args)
         {
             CanonAudio.Initialize();
-            Application.Run(GameWindow(new GameThread()));
+            if (args.Length == 0)
+                Application.Run(GameWindow(new GameThread()));
+            else
+                Application.Run(new Lobby(new ConnectionManager(IPAddress.Parse(args[0]), args.Length > 1 ? int.Parse(args[1]) : 1337)));
             CanonAudio.Deinitialize();
         }
 
