@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -10,22 +11,27 @@ using Rand = Shared.Rand;
 namespace Tests
 {
     /// <summary>
-    /// Drives a game through GameControl as Main creates it: frame by frame, the mouse through
-    /// Game.mouse in surface pixels.
+    /// Drives a game through its GameControl (a local one as Main creates it, or one a lobby
+    /// opened): frame by frame, the mouse through Game.mouse in surface pixels.
     /// </summary>
-    class LocalGame : IDisposable
+    class GameDriver : IDisposable
     {
         public readonly GameControl Control;
 
-        static LocalGame()
+        static GameDriver()
         {
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             CanonAudio.Initialize();
         }
 
-        public LocalGame(Program.GameThread gameThread = null)
+        public GameDriver()
+            : this(new GameControl(new Program.GameThread()))
         {
-            Control = new GameControl(gameThread ?? new Program.GameThread());
+        }
+
+        public GameDriver(GameControl control)
+        {
+            Control = control;
         }
 
         public Game Game
@@ -45,7 +51,17 @@ namespace Tests
 
         public T Get<T>(string field)
         {
-            return (T)typeof(Game).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            return Field<T>(Game, field);
+        }
+
+        public static T Field<T>(object o, string field)
+        {
+            return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        public List<CanonInterface.Component> Components
+        {
+            get { return Field<List<CanonInterface.Component>>(Get<CanonInterface.ComponentManager>("components"), "children"); }
         }
 
         public void Frames(int n)

@@ -22,7 +22,7 @@ namespace Tests
         [Fact]
         public void C1_StartsMap4WithTwoFortsOnItsTerrain()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 Assert.Equal(new[] { "Player 1", "Player 2" }, g.Players.Select(p => p.Name));
                 Assert.Equal(new float[] { 110, 256, 310, 256 }, new[] { g.Players[0].X, g.Players[0].Y, g.Players[1].X, g.Players[1].Y });
@@ -38,7 +38,7 @@ namespace Tests
         [Fact]
         public void C2_AimPressHoldReleaseFiresAShellThatHitsAFort()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 Player a = g.Players[0], b = g.Players[1];
                 a.SelectedGun = 1;
@@ -64,10 +64,10 @@ namespace Tests
         [Fact]
         public void C3_TurnPassesAfter120FramesWithNewWindOrAfterFollowingACrate()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 Player a = g.Players[0], b = g.Players[1];
-                Random draws = LocalGame.Seed(false);
+                Random draws = GameDriver.Seed(false);
                 g.Fire(140, 440, 1);
                 g.Frames(119);
                 Assert.False(b.CanFire);
@@ -77,7 +77,7 @@ namespace Tests
                 Assert.Equal((float)draws.NextDouble() * 2f * (float)Math.PI, g.Game.WindDirection);
                 Assert.Equal((float)draws.NextDouble(), g.Game.WindForce);
 
-                LocalGame.Seed(true);
+                GameDriver.Seed(true);
                 g.Fire(340, 440, 1);
                 g.Frames(120);
                 Caisse crate = Assert.IsType<Caisse>(g.Game.CameraFollows);
@@ -92,10 +92,10 @@ namespace Tests
         [Fact]
         public void C4_GunPanelSelectsAWeaponAndStaysOpenWhileItIsOut()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 Player a = g.Players[0];
-                LocalGame.Seed(false, false);
+                GameDriver.Seed(false, false);
                 CanonInterface.GunPanel panel = g.Get<CanonInterface.GunPanel>("gunPanel");
                 g.Click(619, 45);
                 Assert.True(panel.Open);
@@ -125,7 +125,7 @@ namespace Tests
         [Fact]
         public void C4_AShellHittingACrateAddsItsWeapon()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 List<Caisse> crates = g.Get<List<Caisse>>("crateList");
                 crates.Add(new Caisse(g.Game, 200, 236, 2));
@@ -139,7 +139,7 @@ namespace Tests
         [Fact]
         public void C5_CameraStaysInsideTheTerrainAndZoomShowsTheWholeMap()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 g.Frames(200);
                 Assert.Equal(0, g.Screen(0, 0).X);
@@ -156,7 +156,7 @@ namespace Tests
         [Fact]
         public void C6_PlayerPanelButtonSlidesTheList()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 CanonInterface.PlayerStatIndicator list = g.Get<CanonInterface.PlayerStatIndicator>("indicator");
                 g.Click(12, 88);
@@ -171,7 +171,7 @@ namespace Tests
         [Fact]
         public void C7_AFortFallsAndTiltsWhereTheGroundIsCleared()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 Player b = g.Players[1];
                 for (int x = 290; x < 390; x++)
@@ -198,7 +198,7 @@ namespace Tests
         [Fact]
         public void APressDraggedOutOfAButtonAndReleasedNeverClicksIt()
         {
-            using (LocalGame g = new LocalGame())
+            using (GameDriver g = new GameDriver())
             {
                 g.Point(619, 15);
                 g.Press();
