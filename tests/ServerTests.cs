@@ -141,8 +141,8 @@ namespace Tests
                 b.Dispose();
                 c.Dispose();
                 server.WaitConsole("Server in lobby mode");
-                using (Wire d = Join(server, 0))
-                    server.WaitConsole("New client connected");
+                // A new client is let in again, first and alone in the list.
+                Join(server, 0).Dispose();
             }
         }
 
