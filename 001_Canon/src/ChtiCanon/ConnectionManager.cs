@@ -96,7 +96,7 @@ namespace ChtiCanon
 		
 		private NetworkStream ns; // the binary stream for sending and receiving
 		private int _ID; // our ID 
-		private BinaryFormatter bf=new BinaryFormatter(); // the formatter
+		private BinaryFormatter bf=new BinaryFormatter{Binder=new SharedTypesBinder()}; // the formatter, for Shared's types only
 		private volatile bool closed; // set by Close: the end of the connection is then no loss
 
 		/// <summary>
