@@ -137,7 +137,8 @@ namespace Tests
                 Assert.Equal(-1, c.Next<Shoot>().w);
                 b.Send(true);
                 c.Send(true);
-                Assert.Contains(b.Next<Round>().player, new[] { 1, 2 });
+                // The seats moved down, and the turn goes to the one after the shooter.
+                Assert.Equal(1, b.Next<Round>().player);
                 b.Dispose();
                 c.Dispose();
                 server.WaitConsole("Server in lobby mode");

@@ -137,16 +137,16 @@ namespace Server
                         }
                         else if (o is Start)
                         {
-                            lobby = false;
                             lock (gamers)
                             {
+                                lobby = false;
                                 foreach (Gamer g in gamers) {
                                     g.fixedId = g.id;
                                 }
+                                nbPlayers = gamers.Count;
                             }
                             sendToEveryOne(new Game(userStatus));
                             toConsole("Started the game");
-                            nbPlayers = gamers.Count;
                         }
                     }
                     else
@@ -320,6 +320,12 @@ namespace Server
             lock (gamers)
             {
 
+                // The seats after this one move down by one, so the next round still goes to the player
+                // after the current one.
+                if (!lobby && id >= 0 && id <= currentPlayer)
+                {
+                    currentPlayer--;
+                }
                 bool removed = gamers.Remove(this);
                 foreach (Gamer g in gamers)
                 {
