@@ -444,6 +444,7 @@ namespace Canon {
             public override void draw() {
                 img.setPosition(pos.X, pos.Y);
                 Game.Drawer.drawImage(img);
+                fleche.setPosition(pos.X, pos.Y);
                 fleche.Angle = this.Angle.Current;
                 fleche.Color = this.colorFromForce(Force.Current);
                 Game.Drawer.drawImage(fleche);

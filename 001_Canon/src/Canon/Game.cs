@@ -447,7 +447,11 @@ namespace Canon
             {
                 geList[i].handle();
                 if (geList[i].Finished)
+                {
                     geList.Remove(geList[i]);
+                    // Steps back so the element moved into slot i by Remove is not skipped.
+                    i--;
+                }
             }
 
             if (mouse.isClicked(System.Windows.Forms.MouseButtons.Left) && !handledByComponent)

@@ -25,9 +25,8 @@ namespace Canon {
         }
 
         public override bool handle(CanonInterface.MouseState mouse) {
-            // After firing, the counter keeps falling below zero, and running() then stays true
-            // until start() is called again.
-            if (--counter == 0)
+            // The counter stops at zero, so Tick fires once per start().
+            if (counter > 0 && --counter == 0)
                 if (Tick != null)
                     Tick(this);
             return false;

@@ -49,18 +49,19 @@ namespace CanonGfx
 		{
 			int sum=0;
 			foreach(char c in s) 
-				sum+=sizes[c]; 
+				sum+=charWidth(c); 
 			return sum; 
 		}
 
+		// The font holds the first 256 characters; any other one stands as '?'.
 		public int charWidth(char c) 
 		{ 
-			return sizes[c]; 
+			return sizes[c<256?c:'?']; 
 		}
 
 		public int charPosOnTexture(char c) 
 		{ 
-			return pos[c]; 
+			return pos[c<256?c:'?']; 
 		}
 	} 
 } 

@@ -85,6 +85,7 @@ namespace CanonGfx
 			try 
 			{ 
 				dev.TestCooperativeLevel(); 
+				Lost=false; 
 			} 
 			catch(DeviceLostException) 
 			{ 
