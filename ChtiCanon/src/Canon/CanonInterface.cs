@@ -534,8 +534,8 @@ namespace Canon {
                     img = Game.Drawer.createImage("icoGun.png");
                     text = Game.Drawer.createImage("txtGun.png");
                 }
-                img.setScale(32, 32);
-                text.setScale(64, 16);
+                img.setScale(gunItemWidth, gunItemHeight);
+                text.setScale(textItemWidth, textItemHeight);
             }
 
             public override void onClick(MouseButtons button) {
@@ -547,7 +547,7 @@ namespace Canon {
             }
 
             protected override void drawBack() {
-                text.setSourceRectPixels(new Rectangle(0, index * textItemHeight, 64, 16));
+                text.setSourceRectPixels(new Rectangle(0, index * textItemHeight, textItemWidth, textItemHeight));
                 text.setPosition(0, 44);
                 Game.Drawer.drawImage(text);
                 // Gun 0 shows no ammo count.
@@ -558,8 +558,8 @@ namespace Canon {
 
             protected override void drawPicto() {
                 img.Color = (this.down && this.highlighted) ? System.Drawing.Color.FromArgb(192, 192, 192) : System.Drawing.Color.White;
-                img.setSourceRectPixels(new Rectangle(0, index * 32, 32, 32));
-                img.setPosition((size.X - 32) / 2, (size.Y - 32 - 4) / 2);
+                img.setSourceRectPixels(new Rectangle(0, index * gunItemHeight, gunItemWidth, gunItemHeight));
+                img.setPosition((size.X - gunItemWidth) / 2, (size.Y - gunItemHeight - 4) / 2);
                 Game.Drawer.drawImage(img);
             }
 
@@ -642,7 +642,7 @@ namespace Canon {
             public override void draw() {
                 // The overlay fades in over 64 frames, up to about half opacity (0x7f).
                 int alpha = Math.Min(this.counter * 2, 0x7f);
-                Game.Drawer.drawFillRect(0, 0, 640, 360, alpha << 24);
+                Game.Drawer.drawFillRect(0, 0, Game.gameWidth, Game.gameHeight, alpha << 24);
                 img.setPosition((Game.gameWidth - img.Width) / 2, (Game.gameHeight - img.Height - 30) / 2);
                 // Shifting by 25 doubles the overlay alpha for the image, and the low bit of the
                 // alpha byte comes from 0x1ffffff.

@@ -56,7 +56,7 @@ namespace CanonGfx
 			dev.SetTextureStageState(0,TextureStageStates.AlphaArgument1,(int)TextureArgument.TextureColor);
 			dev.SetTextureStageState(0,TextureStageStates.AlphaArgument2,(int)TextureArgument.Diffuse);
 			dev.SetTextureStageState(0,TextureStageStates.AlphaOperation,(int)TextureOperation.Modulate); 
-			dev.Transform.Projection=Matrix.OrthoLH(640f,360f,1f,-1f)*Matrix.Scaling(1f,-1f,1f); 
+			dev.Transform.Projection=Matrix.OrthoLH(Game.screenWidth,Game.screenHeight,1f,-1f)*Matrix.Scaling(1f,-1f,1f); 
 			dev.Transform.View=Matrix.Translation(-320.5f,-180.5f,0f); 
 		} 
 
