@@ -585,8 +585,7 @@ namespace Canon {
                 set
                 {
                     // While the player cannot close the panel, every assignment keeps it open.
-                    bool value2 = this.Player.CanCloseGunPanel ? value : true;
-                    this.gunPanelOpen = value2;
+                    this.gunPanelOpen = this.Player.CanCloseGunPanel ? value : true;
                     // An open panel slides in so its right edge meets the right edge of the
                     // surface; a closed one rests just off-screen.
                     this.gunPanelPos.Dest = new Vector2(Game.gameWidth 

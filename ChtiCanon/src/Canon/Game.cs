@@ -556,7 +556,6 @@ namespace Canon
             // Unhooked first so the timer tick and the old turn player's event do not fire twice.
             nextTurnTimer.Tick -= giveTurnToNextPlayer;
             TurnPlayer.TurnFinished -= turnFinished;
-            c = null;
 
             if (Net)
             {

@@ -133,13 +133,10 @@ namespace Canon
                 vxa -= Math.Min(1, vxa);
                 vya -= Math.Min(1, vya);
 
-                int p = 0;
-                int q = 0;
-
                 // getPixel reports solid outside the terrain, so a missile leaving it explodes at
                 // the border.
-                for (p = (int)_x; p < (int)_x + _width; p++)
-                    for (q = (int)_y; q < (int)_y + _height; q++)
+                for (int p = (int)_x; p < (int)_x + _width; p++)
+                    for (int q = (int)_y; q < (int)_y + _height; q++)
                     {
                         if (game.Terrain.getPixel(p, q))
                         {

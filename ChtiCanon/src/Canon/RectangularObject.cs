@@ -300,7 +300,7 @@ namespace Canon
             {
                 // Average of the contact points. Call only when active(), because with count 0 it
                 // divides by zero.
-                return totalVector * (((float)1) / (count));
+                return totalVector * (1f / count);
             }
         }
 

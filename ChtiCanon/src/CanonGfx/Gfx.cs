@@ -141,8 +141,8 @@ namespace CanonGfx
 				int charw=f.charWidth(c)+3; 
 				int charh=f.TextureHeight; 
 
-				float x0=((float)f.charPosOnTexture(c))/(float)f.TextureWidth; 
-				float w=((float)charw)/(float)f.TextureWidth;
+				float x0=(float)f.charPosOnTexture(c)/f.TextureWidth; 
+				float w=(float)charw/f.TextureWidth;
 
 				float h0=0,h=1; 
 			
