@@ -176,13 +176,13 @@ namespace Server
                         }
                         if (o is Angle)
                         {
-                            sendToEveryOneButGa(o, this);
+                            sendToEveryOneBut(o, this);
                         }
                         if (o is Shoot)
                         {
                             toConsole("shooted");
                             playing = false;
-                            sendToEveryOneButGa(o, this);
+                            sendToEveryOneBut(o, this);
                         }
 
                     }
@@ -292,17 +292,17 @@ namespace Server
 
         private void sendToEveryOne(object o)
         {
-            sendToEveryOneButGa(o, null);
+            sendToEveryOneBut(o, null);
         }
 
-        private void sendToEveryOneButGa(object o, Gamer ga)
+        private void sendToEveryOneBut(object o, Gamer gamer)
         {
             lock (gamers)
                 foreach (Gamer g in gamers.ToList())
                 {
                     try
                     {
-                        if (g != ga)
+                        if (g != gamer)
                         {
                             bf.Serialize(g.ns, o);
                         }
@@ -331,12 +331,12 @@ namespace Server
                 {
                     g.updateId();
                 }
-                sendToEveryOneButGa(userStatus, this);
+                sendToEveryOneBut(userStatus, this);
                 if (!lobby && removed)
                 {
                     if (playing)
                     {
-                        sendToEveryOneButGa(new Shoot(0, 0, -1, 0, 0), this);
+                        sendToEveryOneBut(new Shoot(0, 0, -1, 0, 0), this);
                         toConsole("Empty shot sent to other clients");
                     }
                     if (hasReported)
