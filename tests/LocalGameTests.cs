@@ -20,7 +20,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C1_StartsMap4WithTwoFortsOnItsTerrain()
+        public void StartsMap4WithTwoFortsOnItsTerrain()
         {
             using (GameDriver g = new GameDriver())
             {
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C2_AimPressHoldReleaseFiresAShellThatHitsAFort()
+        public void AimPressHoldReleaseFiresAShellThatHitsAFort()
         {
             using (GameDriver g = new GameDriver())
             {
@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C3_TurnPassesAfter120FramesWithNewWindOrAfterFollowingACrate()
+        public void TurnPassesAfter120FramesWithNewWindOrAfterFollowingACrate()
         {
             using (GameDriver g = new GameDriver())
             {
@@ -90,7 +90,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C4_GunPanelSelectsAWeaponAndStaysOpenWhileItIsOut()
+        public void GunPanelSelectsAWeaponAndStaysOpenWhileItIsOut()
         {
             using (GameDriver g = new GameDriver())
             {
@@ -123,7 +123,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C4_AShellHittingACrateAddsItsWeapon()
+        public void AShellHittingACrateAddsItsWeapon()
         {
             using (GameDriver g = new GameDriver())
             {
@@ -137,7 +137,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C5_CameraStaysInsideTheTerrainAndZoomShowsTheWholeMap()
+        public void CameraStaysInsideTheTerrainAndZoomShowsTheWholeMap()
         {
             using (GameDriver g = new GameDriver())
             {
@@ -154,7 +154,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C6_PlayerPanelButtonSlidesTheList()
+        public void PlayerPanelButtonSlidesTheList()
         {
             using (GameDriver g = new GameDriver())
             {
@@ -169,7 +169,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C7_AFortFallsAndTiltsWhereTheGroundIsCleared()
+        public void AFortFallsAndTiltsWhereTheGroundIsCleared()
         {
             using (GameDriver g = new GameDriver())
             {

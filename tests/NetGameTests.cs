@@ -89,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public void N1_LobbyShowsUsersReadyMarksAndChat()
+        public void LobbyShowsUsersReadyMarksAndChat()
         {
             using (ServerProcess server = new ServerProcess())
             using (NetClient a = new NetClient(server, "Ann"))
@@ -105,7 +105,7 @@ namespace Tests
         }
 
         [Fact]
-        public void N2_GamesFollowTheServersSlotsRoundsShotsAndWinner()
+        public void GamesFollowTheServersSlotsRoundsShotsAndWinner()
         {
             using (ServerProcess server = new ServerProcess())
             using (NetClient a = new NetClient(server, "Ann"))
@@ -144,7 +144,7 @@ namespace Tests
         }
 
         [Fact]
-        public void N2_TurnToADeadFortAndAnUnknownWeaponShowTheCheatScreen()
+        public void TurnToADeadFortAndAnUnknownWeaponShowTheCheatScreen()
         {
             using (ServerProcess server = new ServerProcess())
             using (NetClient a = new NetClient(server, "Ann"))
@@ -174,7 +174,7 @@ namespace Tests
         }
 
         [Fact]
-        public void N3_ClosingTheGameWindowLeavesTheServerAndGreysThatFort()
+        public void ClosingTheGameWindowLeavesTheServerAndGreysThatFort()
         {
             using (ServerProcess server = new ServerProcess())
             using (NetClient a = new NetClient(server, "Ann"))

@@ -33,7 +33,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S1_LobbyGivesIdsListsRenamesReadyAndChat()
+        public void LobbyGivesIdsListsRenamesReadyAndChat()
         {
             using (ServerProcess server = new ServerProcess())
             using (Wire a = Join(server, 0))
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S1_SeventhClientAndLateComerAreTurnedAway()
+        public void SeventhClientAndLateComerAreTurnedAway()
         {
             using (ServerProcess server = new ServerProcess())
             {
@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S2_GameRoundsAngleShootAndWinner()
+        public void GameRoundsAngleShootAndWinner()
         {
             using (ServerProcess server = new ServerProcess())
             using (Wire a = Join(server, 0))
@@ -105,7 +105,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S3_LobbyLeaverGivesNewIdsAndList()
+        public void LobbyLeaverGivesNewIdsAndList()
         {
             using (ServerProcess server = new ServerProcess())
             using (Wire a = Join(server, 0))
@@ -120,7 +120,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S3_ShooterLeavingSendsEmptyShotThenLobbyAgain()
+        public void ShooterLeavingSendsEmptyShotThenLobbyAgain()
         {
             using (ServerProcess server = new ServerProcess())
             {
@@ -148,7 +148,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S4_TypeOutsideSharedClosesThatClient()
+        public void TypeOutsideSharedClosesThatClient()
         {
             using (ServerProcess server = new ServerProcess())
             using (Wire a = Join(server, 0))
